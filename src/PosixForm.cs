@@ -146,7 +146,7 @@ namespace Pling
                     // Newest processes come first. The loop repeats until only one "Pling" process
                     // remains, and Kill errors on processes that already exited are ignored. Two
                     // passes catch instances started meanwhile.
-                    var processes = new List<System.Diagnostics.Process>(System.Diagnostics.Process.GetProcessesByName("Pling"));
+                    var processes = Posix.Instances();
                     processes = processes.OrderByDescending(x => x.StartTime).ToList();
                     while (processes.Count > 1)
                     {
@@ -167,7 +167,7 @@ namespace Pling
                             }
                         }
                         Thread.Sleep(50);
-                        processes = new List<System.Diagnostics.Process>(System.Diagnostics.Process.GetProcessesByName("Pling"));
+                        processes = Posix.Instances();
                         processes = processes.OrderByDescending(x => x.StartTime).ToList();
                     }
                     Thread.Sleep(10);
@@ -271,6 +271,8 @@ namespace Pling
                             // To bottom
                             TopMost = false;
                             this.SendToBack();
+                            // Mono's SendToBack leaves a top-level window in place; its window layer lowers it.
+                            typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI")?.GetMethod("SetZOrder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)?.Invoke(null, new object[] { Handle, IntPtr.Zero, false, true });
                             // Lets a recovery sound within one minute of hiding be suppressed.
                             HideTime = DateTime.Now;
                         }));
