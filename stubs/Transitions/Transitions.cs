@@ -25,7 +25,7 @@ namespace Transitions
     {
         private const int StepMsec = 15;
         private readonly TransitionTypeEaseInEaseOut _type;
-        private readonly List<Tuple<object, string, int>> _moves = new List<Tuple<object, string, int>>();
+        private readonly List<Tuple<object, PropertyInfo, int>> _moves = new List<Tuple<object, PropertyInfo, int>>();
 
         public Transition(TransitionTypeEaseInEaseOut type)
         {
@@ -34,7 +34,7 @@ namespace Transitions
 
         public void Add(object target, string propertyName, int destination)
         {
-            _moves.Add(Tuple.Create(target, propertyName, destination));
+            _moves.Add(Tuple.Create(target, target.GetType().GetProperty(propertyName), destination));
         }
 
         /// <summary>
@@ -47,14 +47,13 @@ namespace Transitions
             {
                 foreach (var transition in transitions) transition.Run();
             }
-            catch (ObjectDisposedException) { }
             catch (InvalidOperationException) { }
             catch (TargetInvocationException) { }
         }
 
         private void Run()
         {
-            var starts = _moves.ConvertAll(m => (int)OnUiThread(m.Item1, () => m.Item1.GetType().GetProperty(m.Item2).GetValue(m.Item1)));
+            var starts = _moves.ConvertAll(m => (int)OnUiThread(m.Item1, () => m.Item2.GetValue(m.Item1)));
             var steps = Math.Max(1, _type.Milliseconds / StepMsec);
             for (var step = 1; step <= steps; step++)
             {
@@ -63,7 +62,7 @@ namespace Transitions
                 {
                     var m = _moves[i];
                     var value = (int)Math.Round(starts[i] + (m.Item3 - starts[i]) * share);
-                    OnUiThread(m.Item1, () => { m.Item1.GetType().GetProperty(m.Item2).SetValue(m.Item1, value); return null; });
+                    OnUiThread(m.Item1, () => { m.Item2.SetValue(m.Item1, value); return null; });
                 }
                 Thread.Sleep(StepMsec);
             }
