@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -17,10 +18,25 @@ namespace Pling
         /// </summary>
         public static Rectangle GetDesiredPosition(int height, int width)
         {
-            var index = Instances().OrderBy(x => x.StartTime).ThenBy(x => x.Id)
+            var index = Instances().OrderBy(StartTime).ThenBy(x => x.Id)
                 .Select(x => x.Id).ToList().IndexOf(Process.GetCurrentProcess().Id);
             var area = MyScreen.WorkingArea;
             return new Rectangle(area.Right - width * (index / 8 + 1), area.Bottom - height * (index % 8 + 1), width, height);
+        }
+
+        /// <summary>
+        /// When the process started; MinValue for one that has exited meanwhile and can't tell.
+        /// </summary>
+        public static DateTime StartTime(Process process)
+        {
+            try
+            {
+                return process.StartTime;
+            }
+            catch (Exception)
+            {
+                return DateTime.MinValue;
+            }
         }
 
         /// <summary>

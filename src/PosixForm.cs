@@ -140,15 +140,16 @@ namespace Pling
                 // Stopped first so no repositioning runs while other instances are being killed.
                 timer2?.Stop();
 
-
+                // Instances whose Kill failed (another user's, or one that already exited).
+                var refused = new List<int>();
                 for (int rep = 0; rep < 2; rep++)
                 {
-                    // Newest processes come first. The loop repeats until only one "Pling" process
-                    // remains, and Kill errors on processes that already exited are ignored. Two
-                    // passes catch instances started meanwhile.
+                    // Newest processes come first. The loop repeats until no other "Pling" process
+                    // remains but the refused ones, which it passes over. Two passes catch
+                    // instances started meanwhile.
                     var processes = Posix.Instances();
-                    processes = processes.OrderByDescending(x => x.StartTime).ToList();
-                    while (processes.Count > 1)
+                    processes = processes.OrderByDescending(Posix.StartTime).ToList();
+                    while (processes.Count(x => !refused.Contains(x.Id)) > 1)
                     {
                         foreach (var process in processes)
                         {
@@ -163,12 +164,12 @@ namespace Pling
                             }
                             catch (Exception)
                             {
-
+                                refused.Add(process.Id);
                             }
                         }
                         Thread.Sleep(50);
                         processes = Posix.Instances();
-                        processes = processes.OrderByDescending(x => x.StartTime).ToList();
+                        processes = processes.OrderByDescending(Posix.StartTime).ToList();
                     }
                     Thread.Sleep(10);
                 }
@@ -231,18 +232,18 @@ namespace Pling
             {
                 // Labels appear 100 ms apart and the graph 200 ms later; only then does
                 // positioning start.
+                System.Threading.Thread.Sleep(100);
+                this.BeginInvoke(new Action(() => label1.Visible = true));
+
+                System.Threading.Thread.Sleep(100);
+                this.BeginInvoke(new Action(() => label2.Visible = true));
+
+                System.Threading.Thread.Sleep(100);
+                this.BeginInvoke(new Action(() => label3.Visible = true));
+
+                System.Threading.Thread.Sleep(200);
                 this.BeginInvoke(new Action(() =>
                 {
-                    System.Threading.Thread.Sleep(100);
-                    label1.Visible = true;
-
-                    System.Threading.Thread.Sleep(100);
-                    label2.Visible = true;
-
-                    System.Threading.Thread.Sleep(100);
-                    label3.Visible = true;
-
-                    System.Threading.Thread.Sleep(200);
                     pgb.Visible = true;
 
                     SyncTimer();
@@ -316,11 +317,11 @@ namespace Pling
             // State change Well?
             if (args.Result != lastResult)
             {
+                lastResult = args.Result;
                 // Sound playback runs off the UI thread so the display update is not delayed.
                 ThreadPool.QueueUserWorkItem((name123) =>
                 {
                     // Der Zustand hat sich geändert => play Sound
-                    lastResult = args.Result;
                     // Anzeige in den Vordergrund
                     this.BeginInvoke(new Action(() =>
                     {
