@@ -12,7 +12,7 @@ namespace Pling
     public partial class PosixForm : Form
     {
         private System.Threading.Thread HideTimerThread;
-        private System.Timers.Timer timer2;
+        private System.Timers.Timer positionTimer;
         private bool _closeMe = false;
         private System.Diagnostics.Process _myMaster = null;
         private DateTime HideTime = DateTime.MinValue;
@@ -138,7 +138,7 @@ namespace Pling
             ThreadPool.QueueUserWorkItem((killClose) =>
             {
                 // Stopped first so no repositioning runs while other instances are being killed.
-                timer2?.Stop();
+                positionTimer?.Stop();
 
                 // Instances whose Kill failed (another user's, or one that already exited).
                 var refused = new List<int>();
@@ -201,7 +201,7 @@ namespace Pling
             {
                 // Setting either value stops the timer, hides the form and closes it.
                 _closeMe = value;
-                timer2?.Stop();
+                positionTimer?.Stop();
 
                 try { this.Hide(); } catch (Exception) { }
                 try { HideTimerThread.Abort(); } catch (Exception) { }
@@ -442,12 +442,12 @@ namespace Pling
                     // created.
                     if ((DateTime.Now.Second % 5 == 0) && (DateTime.Now.Millisecond / 100 == 0))
                     {
-                        timer2 = new System.Timers.Timer();
-                        timer2.Interval = 5000;
-                        timer2.AutoReset = true;
-                        timer2.Elapsed += timer1_Tick;
-                        timer2.Enabled = true;
-                        timer2.Start();
+                        positionTimer = new System.Timers.Timer();
+                        positionTimer.Interval = 5000;
+                        positionTimer.AutoReset = true;
+                        positionTimer.Elapsed += positionTimer_Tick;
+                        positionTimer.Enabled = true;
+                        positionTimer.Start();
                         return;
                     }
                     System.Threading.Thread.Sleep(10);
@@ -493,7 +493,7 @@ namespace Pling
         /// <summary>
         /// Runs on a timer thread every 5 s; keeps the widget at the position Posix computes.
         /// </summary>
-        private void timer1_Tick(object sender, EventArgs e)
+        private void positionTimer_Tick(object sender, EventArgs e)
         {
             try
             {
