@@ -477,11 +477,11 @@ namespace Pling
                 {
                     // Slides vertically over 1000 ms, then horizontally over 600 ms; RunChain
                     // plays them in sequence.
-                    var headerTRansition = new Transitions.Transition(new Transitions.TransitionTypeEaseInEaseOut(1000));
-                    headerTRansition.Add(this, "Top", top);
-                    var labelTransition = new Transitions.Transition(new Transitions.TransitionTypeEaseInEaseOut(600));
-                    labelTransition.Add(this, "Left", left);
-                    Transitions.Transition.RunChain(headerTRansition, labelTransition);
+                    var verticalTransition = new Transitions.Transition(new Transitions.TransitionTypeEaseInEaseOut(1000));
+                    verticalTransition.Add(this, "Top", top);
+                    var horizontalTransition = new Transitions.Transition(new Transitions.TransitionTypeEaseInEaseOut(600));
+                    horizontalTransition.Add(this, "Left", left);
+                    Transitions.Transition.RunChain(verticalTransition, horizontalTransition);
                 });
                 t.Start();
             }
