@@ -135,7 +135,7 @@ namespace Pling
 
             int myId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
-            ThreadPool.QueueUserWorkItem((killClose) =>
+            ThreadPool.QueueUserWorkItem((state) =>
             {
                 // Stopped first so no repositioning runs while other instances are being killed.
                 positionTimer?.Stop();
@@ -228,7 +228,7 @@ namespace Pling
         private void Form1_Load(object sender, EventArgs e)
         {
             // Die Animationen beim Start starten
-            ThreadPool.QueueUserWorkItem((showkram) =>
+            ThreadPool.QueueUserWorkItem((state) =>
             {
                 // Labels appear 100 ms apart and the graph 200 ms later; only then does
                 // positioning start.
@@ -257,7 +257,7 @@ namespace Pling
             if (this.Visible)
             {
                 // A delay of half a second before the form is sent to the back
-                ThreadPool.QueueUserWorkItem((Name) =>
+                ThreadPool.QueueUserWorkItem((state) =>
                 {
                     // Half-second delay. If the form was disposed meanwhile, Invoke throws and the
                     // work item just ends.
@@ -319,7 +319,7 @@ namespace Pling
             {
                 lastResult = args.Result;
                 // Sound playback runs off the UI thread so the display update is not delayed.
-                ThreadPool.QueueUserWorkItem((name123) =>
+                ThreadPool.QueueUserWorkItem((state) =>
                 {
                     // Der Zustand hat sich geändert => play Sound
                     // Anzeige in den Vordergrund
