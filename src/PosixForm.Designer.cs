@@ -82,7 +82,7 @@ namespace Pling
             this.pgb.PingDoneEvent += new PingGraphBox.PingDoneEventDelegate(this.pgb_PingDoneEvent);
             this.pgb.MouseClick += new System.Windows.Forms.MouseEventHandler(this.pgb_MouseClick);
             this.pgb.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.pgb_MouseClick);
-            this.pgb.MouseHover += new System.EventHandler(this.PosixForm_MouseEnter);
+            this.pgb.MouseHover += new System.EventHandler(this.PosixForm_MouseHover);
             // 
             // PosixForm
             // 
@@ -101,10 +101,10 @@ namespace Pling
             this.Opacity = 0.8D;
             this.Padding = new System.Windows.Forms.Padding(2);
             this.Text = "Form1";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.PosixForm_Load);
             this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.pgb_MouseClick);
             this.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.pgb_MouseClick);
-            this.MouseHover += new System.EventHandler(this.PosixForm_MouseEnter);
+            this.MouseHover += new System.EventHandler(this.PosixForm_MouseHover);
             ((System.ComponentModel.ISupportInitialize)(this.pgb)).EndInit();
             this.ResumeLayout(false);
 

@@ -225,7 +225,7 @@ namespace Pling
 
         #region VisibleTimer
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void PosixForm_Load(object sender, EventArgs e)
         {
             // Die Animationen beim Start starten
             ThreadPool.QueueUserWorkItem((state) =>
@@ -422,7 +422,7 @@ namespace Pling
         }
 
 
-        private void PosixForm_MouseEnter(object sender, EventArgs e)
+        private void PosixForm_MouseHover(object sender, EventArgs e)
         {
             // To Back! 
             HideTimer();

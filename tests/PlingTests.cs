@@ -122,7 +122,7 @@ namespace Pling.Tests
         {
             var form = new PosixForm("127.0.0.1");
             FirstCheck(form);
-            typeof(PosixForm).GetMethod("PosixForm_MouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
+            typeof(PosixForm).GetMethod("PosixForm_MouseHover", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
             Pump(() => Field<DateTime>(form, "HideTime") != DateTime.MinValue);
             Assert.NotEqual(DateTime.MinValue, Field<DateTime>(form, "HideTime"));
             form.CloseMe = true;
